@@ -1048,6 +1048,13 @@ namespace Obrefen.UAT.Reports
                             //Get Row Size
                             printerCollection = key.Substring(0,retVal);
                             userCollection = key.Substring(retVal + seperator.Length);
+
+                            // FillChartData skips keys with an empty first part, so they get
+                            // no row and no column here either.
+                            if( printerCollection == "" )
+                            {
+                                continue;
+                            }
                             
                             // Each distinct first part is counted once as a row.
                             if( !printerNameCollection.Contains(printerCollection) )
@@ -1162,8 +1169,7 @@ namespace Obrefen.UAT.Reports
                         if( (printerNameKey == null) || (printerNameKey == "" ) )
                         {
                             // Keys with an empty first part, such as those from an empty user name
-                            // on the user X axis, are skipped here, although GetRowColSize still
-                            // counted them.
+                            // on the user X axis, are skipped here, as in GetRowColSize.
                             continue;
                         }
 

@@ -1429,8 +1429,9 @@ namespace Obrefen.UAT.Reports
 
 			try
 			{
+				// No reports file means no saved report uses a template.
 				if(!File.Exists(REPORT_PATH))
-					return enErrorCodes.REPORT_NOT_FOUND;
+					return enErrorCodes.ERROR_DBNODATAFOUND;
 
 				string TEMPLATE_NAMES_XPATH = @"/ArrayOfReport/report/template/@name";			
 				
@@ -1461,60 +1462,4 @@ namespace Obrefen.UAT.Reports
 		}
 		#endregion
 	}
-
-	#region Chart Thread
-
-	/// <summary>
-	/// Carries the chart inputs onto the STA thread started in SetChartDataInCallContext and hands
-	/// the outcome back through m_errorCode.
-	/// </summary>
-	public class ChartThread
-	{	
-		//
-		// Private variables
-		//
-		private	string								m_reportName;
-		private string								m_chartFileName;
-		private CReportTemplateData					m_reportTemplateData;
-		private bool								m_bIsGroupWise;
-		private Hashtable							m_printerGroupCollection;
-		private Hashtable							m_userGroupCollection;
-		private CUsageRecordCollection				m_usageRecordCollection;
-		private CNonSuppliesCostCollection			m_nonSuppliesCostCollection;
-
-		//
-		// Constructor
-		//
-		public ChartThread(string reportName, string chartFileName, CReportTemplateData reportTemplateData, bool bIsGroupWise, Hashtable printerGroupCollection, Hashtable userGroupCollection, CUsageRecordCollection usageRecordCollection, CNonSuppliesCostCollection nonSuppliesCostCollection)
-		{
-			m_reportName = reportName;
-			m_chartFileName = chartFileName;
-			m_reportTemplateData = reportTemplateData;
-			m_bIsGroupWise = bIsGroupWise;
-			m_printerGroupCollection = printerGroupCollection;
-			m_userGroupCollection = userGroupCollection;
-			m_usageRecordCollection = usageRecordCollection;
-			m_nonSuppliesCostCollection = nonSuppliesCostCollection;
-		}
-		//
-		// Thread method for drawing the chart
-		//
-		public void RunChartThread()
-		{
-			try
-			{
-				CUtmReportDataManager cUTMReportManager = new CUtmReportDataManager();
-				// The starting thread reads this only after Join returns.
-				m_errorCode = (enErrorCodes)cUTMReportManager.DrawTrendsOrTcoReport(m_reportName, m_chartFileName, m_reportTemplateData, m_bIsGroupWise, m_printerGroupCollection, m_userGroupCollection, m_usageRecordCollection, m_nonSuppliesCostCollection);
-			}
-			catch
-			{
-				return;
-			}
-		}
-
-		public enErrorCodes m_errorCode = enErrorCodes.ERROR_SUCCESS;
-	}
-
-	#endregion
 }

@@ -249,7 +249,7 @@ namespace Obrefen.UAT.Reports
 		public int SaveReport(string reportName, string startDate, string endDate, string fileName)
 		{
 			// Any missing argument falls through to the else branch, which returns
-			// ERRORCODE_PRINT_FAILED even though this is a save.
+			// ERRORCODE_SAVE_FAILED.
 			if (reportName != null && reportName != "" &&
 				startDate  != null && startDate  != "" &&
 				endDate    != null && endDate    != "" &&
@@ -387,7 +387,7 @@ namespace Obrefen.UAT.Reports
 			}
 			else
 			{
-				return (int)enErrorCodes.ERRORCODE_PRINT_FAILED;
+				return (int)enErrorCodes.ERRORCODE_SAVE_FAILED;
 			}
 		}
 
