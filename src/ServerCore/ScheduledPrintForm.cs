@@ -40,10 +40,11 @@ namespace Obrefen.UAT.Reports
 
 			// Rows and headings end a line, cells are parted by tabs, and the rest of the markup
 			// is dropped.
-			string text = Regex.Replace(html, "<(/tr|/h[1-6]|/p|br|/title)[^>]*>", "\n", RegexOptions.IgnoreCase);
+			string text = Regex.Replace(html, "\\s+", " ");
+			text = Regex.Replace(text, "<(/tr|/h[1-6]|/p|br|/title)[^>]*>", "\n", RegexOptions.IgnoreCase);
 			text = Regex.Replace(text, "</t[dh]>", "\t", RegexOptions.IgnoreCase);
 			text = WebUtility.HtmlDecode(Regex.Replace(text, "<[^>]*>", ""));
-			m_lines = Regex.Split(text.Trim(), "\\s*\n\\s*");
+			m_lines = Regex.Split(text.Trim(), " *\n *");
 			m_nextLine = 0;
 
 			using(PrintDocument document = new PrintDocument())
@@ -53,9 +54,6 @@ namespace Obrefen.UAT.Reports
 				document.PrintController	= new StandardPrintController();
 				document.PrintPage			+= new PrintPageEventHandler(PrintPage);
 				document.Print();
-
-				if(m_chart != null)
-					m_chart.Dispose();
 			}
 
 			Close();

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Threading;
+using System.Collections;
+using System.Collections.Specialized;
 using System.Runtime.Remoting.Messaging;
 using Xunit;
 using Obrefen.UAT.BusinessObjects;
@@ -12,13 +15,7 @@ namespace Obrefen.UAT.Reports.Tests
 
 		public GenerationTests()
 		{
-			CreateDatabase();
-			AddPrinter("m1", "P1", "LaserA");
-			AddPrinter("m2", "P2", "LaserB");
-			AddJob("m1", "LaserA", "ann", "2026-03-02 10:00:00", 3, 10, 2);
-			AddJob("m2", "LaserB", "bob", "2026-03-01 09:00:00", 5, 20, 4);
-			AddJob("m1", "LaserA", "bob", "2026-03-01 11:00:00", 7, 30, 6);
-			AddJob("m2", "LaserB", "carl", "2026-04-01 11:00:00", 1, 1, 0);
+			CreateSampleData();
 		}
 
 		private int Generate(string reportName, bool isScheduled, out string report, out string chartFileName, out string callContextName)
@@ -75,6 +72,103 @@ namespace Obrefen.UAT.Reports.Tests
 			Assert.True(File.Exists("Trends.jpg"));
 			Assert.Equal("Trends.jpg", Texts(report, "/myFields/myImage")[0]);
 			Assert.Equal(new string[] { "m1", "m1" }, Texts(report, "/myFields/dataFields/Job_Acc_Table/@MAC_ADDRESS"));
+		}
+	
+		[Fact]
+		public void TcoReportAddsPositiveNonSuppliesCosts()
+		{
+			Execute("INSERT INTO Non_Supplies_Cost VALUES ('m1', '2026-03-10', 20), ('m2', '2026-03-11', -5), ('m1', '2026-05-01', 100)");
+			m_generator.SaveReport(Report("TCO", "TCO", enReportType.eUTM, "m1=P1,m2=P2", ""));
+
+			string report, chart, context;
+			Assert.Equal(0, Generate("TCO", true, out report, out chart, out context));
+
+			Assert.Equal("80", Texts(report, "/myFields/summaryDataFields/Job_Acc_Table/@JAT_TOTAL_JOB_COST")[0]);
+			Assert.True(File.Exists("TCO.jpg"));
+		}
+
+		[Fact]
+		public void GroupWiseReportTakesGroupsFromTheStore()
+		{
+			Execute("INSERT INTO Printer_Group_Members VALUES ('Floor1', 'm1')");
+			Execute("INSERT INTO User_Group_Members VALUES ('Team', 'bob'), ('Other', 'ann')");
+			m_generator.SaveReport("<report name=\"Groups\"><template name=\"Trends\" type=\"0\" /><m_reportType>1</m_reportType><m_bIsGroupWise>true</m_bIsGroupWise><groups>"
+				+ "<CReportGroupData><m_name>Floor1</m_name><m_bIsPrinterGroup>true</m_bIsPrinterGroup></CReportGroupData>"
+				+ "<CReportGroupData><m_name>Team</m_name><m_bIsPrinterGroup>false</m_bIsPrinterGroup></CReportGroupData></groups></report>");
+
+			string report, chart, context;
+			Assert.Equal(0, Generate("Groups", true, out report, out chart, out context));
+
+			Assert.Equal(new string[] { "bob" }, Texts(report, "/myFields/dataFields/Job_Acc_Table/@USER_NAME"));
+			Assert.Equal(new string[] { "m1" }, Texts(report, "/myFields/dataFields/Job_Acc_Table/@MAC_ADDRESS"));
+			Assert.True(File.Exists("Groups.jpg"));
+		}
+
+		[Fact]
+		public void MediaCostFollowsTheReportsMediaSetting()
+		{
+			Execute("INSERT INTO Printer_Models VALUES ('LaserA', 1), ('LaserB', 0)");
+			m_generator.SaveReport(Report("NoMedia", "Usage", enReportType.eUsage, "", "ann,bob"));
+			m_generator.SaveReport(Report("Media", "Usage", enReportType.eUsage, "", "ann,bob").Replace("</m_reportType>", "</m_reportType><m_bIsMedia>true</m_bIsMedia>"));
+
+			string report, chart, context;
+			Assert.Equal(0, Generate("NoMedia", false, out report, out chart, out context));
+			Assert.Equal(new string[] { "8", "20", "24" }, Texts(report, "/myFields/dataFields/Job_Acc_Table/@JAT_TOTAL_JOB_COST"));
+
+			Assert.Equal(0, Generate("Media", false, out report, out chart, out context));
+			Assert.Equal(new string[] { "10", "24", "30" }, Texts(report, "/myFields/dataFields/Job_Acc_Table/@JAT_TOTAL_JOB_COST"));
+		}
+
+		[Fact]
+		public void MissingJobsReportsOrNamesGiveErrors()
+		{
+			m_generator.SaveReport(Report("Usage", "Usage", enReportType.eUsage, "", "dora"));
+			m_generator.SaveReport(Report("Trends", "Trends", enReportType.eUTM, "", ""));
+
+			string report, chart, context;
+			Assert.Equal((int)enErrorCodes.NO_RECORDS_FOUND, Generate("Usage", false, out report, out chart, out context));
+			Assert.Equal((int)enErrorCodes.REPORT_NOT_FOUND, Generate("Nothing", false, out report, out chart, out context));
+			// A trends report needs printers.
+			Assert.Equal((int)enErrorCodes.REPORT_GENERATION_FAILED, Generate("Trends", false, out report, out chart, out context));
+			Assert.Equal((int)enErrorCodes.REPORT_GENERATION_FAILED, Generate("../Usage", false, out report, out chart, out context));
+		}
+
+		[Fact]
+		public void ChartHasNoRowForAnEmptyUserName()
+		{
+			CReportTemplateData template = CReportTemplateData.DeSerialize("reports/templates/default/Trends.xml", true);
+			template.m_axis.m_Xaxis = "UAT3_CHART_USER";
+			Hashtable printers = new Hashtable();
+			printers.Add("m1", "P1");
+			Hashtable groups = new Hashtable();
+			groups.Add(" ", printers);
+			CUsageRecordCollection records = new CUsageRecordCollection();
+			foreach(string user in new string[] { "ann", "", "bob" })
+			{
+				CUsageRecord record = new CUsageRecord();
+				record.MAC_ADDRESS = "m1";
+				record.USER_NAME = user;
+				record.JAT_SHEETS_PRINTED = 2;
+				records.Add(record);
+			}
+
+			object[,] grid = null;
+			enErrorCodes errorCode = enErrorCodes.ERROR_FAILURE;
+			Thread thread = new Thread(delegate()
+			{
+				CChartForm form = new CChartForm();
+				errorCode = form.CreateChart("Users", "Users.jpg", template, false, groups, null, records, null);
+				grid = (object[,])form.axMSChart1.ChartData;
+			});
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			thread.Join();
+
+			Assert.Equal(enErrorCodes.UAT_NONE, errorCode);
+			// A label row and the rows of ann and bob.
+			Assert.Equal(3, grid.GetLength(0));
+			Assert.Equal("ann", grid[1, 0]);
+			Assert.Equal("bob", grid[2, 0]);
 		}
 	}
 }

@@ -51,6 +51,20 @@ namespace Obrefen.UAT.Reports.Tests
 			Execute(File.ReadAllText("uat.sql"));
 		}
 
+		/// <summary>
+		/// Printers m1 (P1, LaserA) and m2 (P2, LaserB), three jobs in March 2026 and one in April.
+		/// </summary>
+		protected void CreateSampleData()
+		{
+			CreateDatabase();
+			AddPrinter("m1", "P1", "LaserA");
+			AddPrinter("m2", "P2", "LaserB");
+			AddJob("m1", "LaserA", "ann", "2026-03-02 10:00:00", 3, 10, 2);
+			AddJob("m2", "LaserB", "bob", "2026-03-01 09:00:00", 5, 20, 4);
+			AddJob("m1", "LaserA", "bob", "2026-03-01 11:00:00", 7, 30, 6);
+			AddJob("m2", "LaserB", "carl", "2026-04-01 11:00:00", 1, 1, 0);
+		}
+
 		protected void Execute(string sql, params object[] values)
 		{
 			using(SqliteConnection connection = new SqliteConnection("Data Source=uat.db"))
@@ -63,12 +77,12 @@ namespace Obrefen.UAT.Reports.Tests
 			}
 		}
 
-		protected void AddPrinter(string mac, string name, string model)
+		private void AddPrinter(string mac, string name, string model)
 		{
 			Execute("INSERT INTO Printers VALUES (@p0, @p1, @p2)", mac, name, model);
 		}
 
-		protected void AddJob(string mac, string model, string user, string endTime, int sheets, double cost, double mediaCost)
+		private void AddJob(string mac, string model, string user, string endTime, int sheets, double cost, double mediaCost)
 		{
 			Execute("INSERT INTO Job_Acc_Table (MAC_ADDRESS, PRINTER_MODEL, USER_NAME, JAT_JOB_NAME, JAT_START_TIME, JAT_END_TIME, JAT_SHEETS_PRINTED, JAT_TOTAL_JOB_COST, JAT_MEDIA_COST) VALUES (@p0, @p1, @p2, @p3, @p4, @p4, @p5, @p6, @p7)",
 				mac, model, user, "job" + sheets, endTime, sheets, cost, mediaCost);
