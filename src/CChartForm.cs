@@ -537,6 +537,7 @@ namespace Obrefen.UAT.Reports
                             if( (printerGroupCollection != null) && ( printerGroupCollection.Count > 0 ) &&
                                 (userGroupCollection != null) && ( userGroupCollection.Count > 0 ) )
                             {
+                                bool bCounted = false;
                                 foreach( object printerCollectionKey in printerGroupCollection.Keys )
                                 {
                                     tmpPrinterGroupCollection = (Hashtable) printerGroupCollection[printerCollectionKey];
@@ -579,13 +580,14 @@ namespace Obrefen.UAT.Reports
                                                 }
                                             }
                                             AddToSortedList(bHasYAxis, sortKey, data, ref sortedList);
+                                            bCounted = true;
                                             // Outside group mode a record is counted under the
                                             // first matching user group only.
                                             if( !bIsGroupWise )
                                                 break;
                                         }
                                     }// for each object userCollectionKey in userGroupCollection.Keys
-                                    if( !bIsGroupWise )
+                                    if( !bIsGroupWise && bCounted )
                                         break;
                                 }// for each
                             }

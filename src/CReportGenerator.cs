@@ -116,7 +116,7 @@ namespace Obrefen.UAT.Reports
 			{
 				// The mutex serializes the read-modify-write of the reports file, and every exit
 				// path releases it.
-				mutexReportsConfigInstance.WaitOne(1000, false);
+				mutexReportsConfigInstance.WaitOne();
 
 				// A missing reports file starts an empty collection; the first save creates the
 				// file.
@@ -228,7 +228,7 @@ namespace Obrefen.UAT.Reports
 
 			try
 			{
-				mutexReportsConfigInstance.WaitOne(1000, false);
+				mutexReportsConfigInstance.WaitOne();
 
 				if(!File.Exists(REPORT_PATH))
 				{
@@ -856,6 +856,7 @@ namespace Obrefen.UAT.Reports
 		private enErrorCodes GenerateXmlReport(string reportName, string chartFileName, string dataReportFileName, CReportTemplateData reportTemplateData, byte noOfColsToShow, CUsageRecordCollection usageRecordCollection, CNonSuppliesCostCollection nonSuppliesCostCollection, out string xmlReport)
 		{
 			xmlReport = null;
+			XmlTextWriter textWriter = null;
 
 			try
 			{
@@ -907,7 +908,7 @@ namespace Obrefen.UAT.Reports
 				CultureInfo curCultInfo					= new CultureInfo("en-US", false);
 							
 				//4) Create an XmlTextWriter object
-				XmlTextWriter textWriter = new XmlTextWriter(dataReportFileName, Encoding.Default);
+				textWriter = new XmlTextWriter(dataReportFileName, Encoding.Default);
 				textWriter.Formatting = Formatting.Indented;
 				textWriter.Indentation = 1;
 				textWriter.Namespaces = true;
@@ -1258,43 +1259,43 @@ namespace Obrefen.UAT.Reports
 										break;
 
 									case "JAT_STD_CYAN_USED" :
-										textWriter.WriteAttributeString(currCol.m_name, tot_JAT_STD_CYAN_USED.ToString());
+										textWriter.WriteAttributeString(currCol.m_name, Convert.ToDecimal(tot_JAT_STD_CYAN_USED).ToString(curCultInfo));
 										break;
 
 									case "JAT_HI_CAP_CYAN_USED" :
-										textWriter.WriteAttributeString(currCol.m_name, tot_JAT_HI_CAP_CYAN_USED.ToString());
+										textWriter.WriteAttributeString(currCol.m_name, Convert.ToDecimal(tot_JAT_HI_CAP_CYAN_USED).ToString(curCultInfo));
 										break;
 
 									case "JAT_STD_MAGENTA_USED" :
-										textWriter.WriteAttributeString(currCol.m_name, tot_JAT_STD_MAGENTA_USED.ToString());
+										textWriter.WriteAttributeString(currCol.m_name, Convert.ToDecimal(tot_JAT_STD_MAGENTA_USED).ToString(curCultInfo));
 										break;
 
 									case "JAT_HI_CAP_MAGENTA_USED" :
-										textWriter.WriteAttributeString(currCol.m_name, tot_JAT_HI_CAP_MAGENTA_USED.ToString());
+										textWriter.WriteAttributeString(currCol.m_name, Convert.ToDecimal(tot_JAT_HI_CAP_MAGENTA_USED).ToString(curCultInfo));
 										break;
 
 									case "JAT_STD_YELLOW_USED" :
-										textWriter.WriteAttributeString(currCol.m_name, tot_JAT_STD_YELLOW_USED.ToString());
+										textWriter.WriteAttributeString(currCol.m_name, Convert.ToDecimal(tot_JAT_STD_YELLOW_USED).ToString(curCultInfo));
 										break;
 
 									case "JAT_HI_CAP_YELLOW_USED" :
-										textWriter.WriteAttributeString(currCol.m_name, tot_JAT_HI_CAP_YELLOW_USED.ToString());
+										textWriter.WriteAttributeString(currCol.m_name, Convert.ToDecimal(tot_JAT_HI_CAP_YELLOW_USED).ToString(curCultInfo));
 										break;
 
 									case "JAT_STD_BLACK_USED" :
-										textWriter.WriteAttributeString(currCol.m_name, tot_JAT_STD_BLACK_USED.ToString());
+										textWriter.WriteAttributeString(currCol.m_name, Convert.ToDecimal(tot_JAT_STD_BLACK_USED).ToString(curCultInfo));
 										break;
 
 									case "JAT_HI_CAP_BLACK_USED" :
-										textWriter.WriteAttributeString(currCol.m_name, tot_JAT_HI_CAP_BLACK_USED.ToString());
+										textWriter.WriteAttributeString(currCol.m_name, Convert.ToDecimal(tot_JAT_HI_CAP_BLACK_USED).ToString(curCultInfo));
 										break;
 
 									case "JAT_STD_MAINT_KIT_USED" :
-										textWriter.WriteAttributeString(currCol.m_name, tot_JAT_STD_MAINT_KIT_USED.ToString());
+										textWriter.WriteAttributeString(currCol.m_name, Convert.ToDecimal(tot_JAT_STD_MAINT_KIT_USED).ToString(curCultInfo));
 										break;
 
 									case "JAT_HI_CAP_MAINT_KIT_USED" :
-										textWriter.WriteAttributeString(currCol.m_name, tot_JAT_HI_CAP_MAINT_KIT_USED.ToString());
+										textWriter.WriteAttributeString(currCol.m_name, Convert.ToDecimal(tot_JAT_HI_CAP_MAINT_KIT_USED).ToString(curCultInfo));
 										break;
 
 									case "JAT_STAPLES_USED" :
@@ -1302,11 +1303,11 @@ namespace Obrefen.UAT.Reports
 										break;
 
 									case "JAT_TOTAL_JOB_COST" :
-										textWriter.WriteAttributeString(currCol.m_name, tot_JAT_TOTAL_JOB_COST.ToString());
+										textWriter.WriteAttributeString(currCol.m_name, Convert.ToDecimal(tot_JAT_TOTAL_JOB_COST).ToString(curCultInfo));
 										break;
 
 									case "JAT_MEDIA_COST" :
-										textWriter.WriteAttributeString(currCol.m_name, tot_JAT_MEDIA_COST.ToString());
+										textWriter.WriteAttributeString(currCol.m_name, Convert.ToDecimal(tot_JAT_MEDIA_COST).ToString(curCultInfo));
 										break;
 								}
 								#endregion				
@@ -1326,6 +1327,7 @@ namespace Obrefen.UAT.Reports
 			}
 			catch
 			{
+				if(textWriter != null) textWriter.Close();
 				return enErrorCodes.REPORT_GENERATION_FAILED;
 			}
 

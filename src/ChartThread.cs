@@ -78,15 +78,17 @@ namespace Obrefen.UAT.Reports
 					m_usageRecordCollection,
 					m_nonSuppliesCostCollection);
 
-				// The chart control is released on success as well, once CreateChart has returned.
+				// The chart control and the form are released on success as well, once CreateChart
+				// has returned.
 				if(chartForm.axMSChart1 != null)
 					chartForm.axMSChart1.Dispose();
+				chartForm.Dispose();
 			}
 			catch
 			{
 				// An exception has occurred while processing the request. We don't 
 				// know what kind of exception has occurred. Release the chart 
-				// control and return an error
+				// control and the form and return an error
 				if(chartForm != null && chartForm.axMSChart1 != null)
 				{
 					// A failure while releasing must not escape, so the error code below is still
@@ -94,6 +96,7 @@ namespace Obrefen.UAT.Reports
 					try
 					{
 						chartForm.axMSChart1.Dispose();
+						chartForm.Dispose();
 					}
 					catch
 					{

@@ -69,6 +69,7 @@ namespace Obrefen.UAT.Reports
 
                 // Set the temp fields of the form to null to be deleted by the GC.
                 printFormObj.m_htmlFileName = null;
+                printFormObj.Dispose();
             }
             catch(Exception)
             {
@@ -76,6 +77,7 @@ namespace Obrefen.UAT.Reports
                 if (printFormObj != null)
                 {
                     printFormObj.m_htmlFileName = null;
+                    printFormObj.Dispose();
                 }
                 m_errorCode = enErrorCodes.ERRORCODE_PRINT_FAILED;
             }

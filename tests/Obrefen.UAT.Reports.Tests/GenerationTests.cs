@@ -133,31 +133,19 @@ namespace Obrefen.UAT.Reports.Tests
 			Assert.Equal((int)enErrorCodes.REPORT_GENERATION_FAILED, Generate("../Usage", false, out report, out chart, out context));
 		}
 
-		[Fact]
-		public void ChartHasNoRowForAnEmptyUserName()
+		/// <summary>
+		/// Draws a chart of sheets per user, as ChartThread does, and returns its data grid.
+		/// </summary>
+		private static object[,] UserChart(Hashtable printerGroups, Hashtable userGroups, CUsageRecordCollection records)
 		{
 			CReportTemplateData template = CReportTemplateData.DeSerialize("reports/templates/default/Trends.xml", true);
 			template.m_axis.m_Xaxis = "UAT3_CHART_USER";
-			Hashtable printers = new Hashtable();
-			printers.Add("m1", "P1");
-			Hashtable groups = new Hashtable();
-			groups.Add(" ", printers);
-			CUsageRecordCollection records = new CUsageRecordCollection();
-			foreach(string user in new string[] { "ann", "", "bob" })
-			{
-				CUsageRecord record = new CUsageRecord();
-				record.MAC_ADDRESS = "m1";
-				record.USER_NAME = user;
-				record.JAT_SHEETS_PRINTED = 2;
-				records.Add(record);
-			}
-
 			object[,] grid = null;
 			enErrorCodes errorCode = enErrorCodes.ERROR_FAILURE;
 			Thread thread = new Thread(delegate()
 			{
 				CChartForm form = new CChartForm();
-				errorCode = form.CreateChart("Users", "Users.jpg", template, false, groups, null, records, null);
+				errorCode = form.CreateChart("Users", "Users.jpg", template, false, printerGroups, userGroups, records, null);
 				grid = (object[,])form.axMSChart1.ChartData;
 			});
 			thread.SetApartmentState(ApartmentState.STA);
@@ -165,7 +153,54 @@ namespace Obrefen.UAT.Reports.Tests
 			thread.Join();
 
 			Assert.Equal(enErrorCodes.UAT_NONE, errorCode);
+			return grid;
+		}
+
+		private static CUsageRecord Record(string mac, string user)
+		{
+			CUsageRecord record = new CUsageRecord();
+			record.MAC_ADDRESS = mac;
+			record.USER_NAME = user;
+			record.JAT_SHEETS_PRINTED = 2;
+			return record;
+		}
+
+		private static Hashtable Group(string name, object members)
+		{
+			Hashtable group = new Hashtable();
+			group.Add(name, members);
+			return group;
+		}
+
+		[Fact]
+		public void ChartHasNoRowForAnEmptyUserName()
+		{
+			CUsageRecordCollection records = new CUsageRecordCollection();
+			foreach(string user in new string[] { "ann", "", "bob" })
+				records.Add(Record("m1", user));
+
+			object[,] grid = UserChart(Group(" ", Group("m1", "P1")), null, records);
+
 			// A label row and the rows of ann and bob.
+			Assert.Equal(3, grid.GetLength(0));
+			Assert.Equal("ann", grid[1, 0]);
+			Assert.Equal("bob", grid[2, 0]);
+		}
+
+		[Fact]
+		public void ChartCountsRecordsOfEveryPrinterGroupWithUserGroups()
+		{
+			Hashtable printerGroups = Group("G1", Group("m1", "P1"));
+			printerGroups.Add("G2", Group("m2", "P2"));
+			StringCollection users = new StringCollection();
+			users.AddRange(new string[] { "ann", "bob" });
+			CUsageRecordCollection records = new CUsageRecordCollection();
+			records.Add(Record("m1", "ann"));
+			records.Add(Record("m2", "bob"));
+
+			object[,] grid = UserChart(printerGroups, Group("Team", users), records);
+
+			// Whichever printer group comes first, the record of the other one is counted too.
 			Assert.Equal(3, grid.GetLength(0));
 			Assert.Equal("ann", grid[1, 0]);
 			Assert.Equal("bob", grid[2, 0]);
