@@ -165,11 +165,14 @@ namespace Obrefen.UAT.Reports.Tests
 			return record;
 		}
 
-		private static Hashtable Group(string name, object members)
+		/// <summary>
+		/// A table of one entry: a group and its members, or a printer's MAC and name.
+		/// </summary>
+		private static Hashtable Table(string key, object value)
 		{
-			Hashtable group = new Hashtable();
-			group.Add(name, members);
-			return group;
+			Hashtable table = new Hashtable();
+			table.Add(key, value);
+			return table;
 		}
 
 		[Fact]
@@ -179,7 +182,7 @@ namespace Obrefen.UAT.Reports.Tests
 			foreach(string user in new string[] { "ann", "", "bob" })
 				records.Add(Record("m1", user));
 
-			object[,] grid = UserChart(Group(" ", Group("m1", "P1")), null, records);
+			object[,] grid = UserChart(Table(" ", Table("m1", "P1")), null, records);
 
 			// A label row and the rows of ann and bob.
 			Assert.Equal(3, grid.GetLength(0));
@@ -190,15 +193,15 @@ namespace Obrefen.UAT.Reports.Tests
 		[Fact]
 		public void ChartCountsRecordsOfEveryPrinterGroupWithUserGroups()
 		{
-			Hashtable printerGroups = Group("G1", Group("m1", "P1"));
-			printerGroups.Add("G2", Group("m2", "P2"));
+			Hashtable printerGroups = Table("G1", Table("m1", "P1"));
+			printerGroups.Add("G2", Table("m2", "P2"));
 			StringCollection users = new StringCollection();
 			users.AddRange(new string[] { "ann", "bob" });
 			CUsageRecordCollection records = new CUsageRecordCollection();
 			records.Add(Record("m1", "ann"));
 			records.Add(Record("m2", "bob"));
 
-			object[,] grid = UserChart(printerGroups, Group("Team", users), records);
+			object[,] grid = UserChart(printerGroups, Table("Team", users), records);
 
 			// Whichever printer group comes first, the record of the other one is counted too.
 			Assert.Equal(3, grid.GetLength(0));
