@@ -43,7 +43,7 @@ namespace Obrefen.UAT.Reports
 		}
 
 		/// <summary>
-		/// The list always starts with HTML, XML and CVD in slots 0 to 2. Any installed office
+		/// The list always starts with HTML, XML and CSV in slots 0 to 2. Any installed office
 		/// types follow from index 3, so with two installed types the array has five entries.
 		/// </summary>
 		public int GetAllSupportedFileTypes(out int[] fileTypes, out int fileTypesSize)
@@ -63,7 +63,7 @@ namespace Obrefen.UAT.Reports
 			fileTypes = new int[nMsOfficeTypesCount + msOfficeFileTypesCount];
 			fileTypes[0] = (int)enFileType.FILE_TYPE_HTML;
 			fileTypes[1] = (int)enFileType.FILE_TYPE_XML;
-			fileTypes[2] = (int)enFileType.FILE_TYPE_CVD;
+			fileTypes[2] = (int)enFileType.FILE_TYPE_CSV;
 
 			int nIndex = nMsOfficeTypesCount;
 			for (int nCounter=0; nCounter<msOfficeFileTypesCount; nCounter++)

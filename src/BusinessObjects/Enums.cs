@@ -67,7 +67,7 @@ namespace Obrefen.UAT.BusinessObjects
 	{
 		FILE_TYPE_HTML,
 		FILE_TYPE_XML,
-		FILE_TYPE_CVD,
+		FILE_TYPE_CSV,
 		FILE_TYPE_DOC,
 		FILE_TYPE_RTF,
 		FILE_TYPE_XLS

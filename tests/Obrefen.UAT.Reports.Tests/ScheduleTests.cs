@@ -62,7 +62,7 @@ namespace Obrefen.UAT.Reports.Tests
 			int count;
 			Assert.Equal(0, m_schedules.GetAllSupportedFileTypes(out types, out count));
 
-			Assert.Equal(new int[] { (int)enFileType.FILE_TYPE_HTML, (int)enFileType.FILE_TYPE_XML, (int)enFileType.FILE_TYPE_CVD,
+			Assert.Equal(new int[] { (int)enFileType.FILE_TYPE_HTML, (int)enFileType.FILE_TYPE_XML, (int)enFileType.FILE_TYPE_CSV,
 				(int)enFileType.FILE_TYPE_DOC, (int)enFileType.FILE_TYPE_RTF, (int)enFileType.FILE_TYPE_XLS }, types);
 			Assert.Equal(6, count);
 		}
