@@ -1014,11 +1014,11 @@ namespace Obrefen.UAT.Reports
                                             ref int   maxColSize)
         {
             enErrorCodes Code = enErrorCodes.UAT_NONE;
-            string printerCollection = null;
-            string userCollection = null;
+            string rowKey = null;
+            string columnKey = null;
 
-            StringCollection printerNameCollection = new StringCollection();
-            StringCollection userNameCollection    = new StringCollection();
+            StringCollection rowKeys    = new StringCollection();
+            StringCollection columnKeys = new StringCollection();
             
             try
             {
@@ -1032,8 +1032,8 @@ namespace Obrefen.UAT.Reports
                 else
                 {
                     int retVal = 0;
-                    printerCollection = "";
-                    userCollection    = "";
+                    rowKey    = "";
+                    columnKey = "";
                     foreach(string key in tempSortedList.Keys )
                     {
                         // A null key ends the scan.
@@ -1048,27 +1048,27 @@ namespace Obrefen.UAT.Reports
                         if( ( retVal = key.IndexOf(seperator) ) != -1 )
                         {
                             //Get Row Size
-                            printerCollection = key.Substring(0,retVal);
-                            userCollection = key.Substring(retVal + seperator.Length);
+                            rowKey = key.Substring(0,retVal);
+                            columnKey = key.Substring(retVal + seperator.Length);
 
                             // FillChartData skips keys with an empty first part, so they get
                             // no row and no column here either.
-                            if( printerCollection == "" )
+                            if( rowKey == "" )
                             {
                                 continue;
                             }
                             
                             // Each distinct first part is counted once as a row.
-                            if( !printerNameCollection.Contains(printerCollection) )
+                            if( !rowKeys.Contains(rowKey) )
                             {
-                                printerNameCollection.Add(printerCollection);
+                                rowKeys.Add(rowKey);
                                 maxRowSize = maxRowSize + 1;
                             }
                             
                             // Get Col size
-                            if( !userNameCollection.Contains(userCollection) )
+                            if( !columnKeys.Contains(columnKey) )
                             {
-                                userNameCollection.Add(userCollection);
+                                columnKeys.Add(columnKey);
                                 maxColSize = maxColSize + 1;
                             }
                         }
@@ -1108,7 +1108,7 @@ namespace Obrefen.UAT.Reports
             string tempPrinterCollectionName = "";
             string tempUserCollectionName    = "";
             string tmpPrinterName = "";
-            StringCollection userNameCollection = new StringCollection();
+            StringCollection columnKeys = new StringCollection();
             const string COMMA = ",";
 
             try
@@ -1327,17 +1327,17 @@ namespace Obrefen.UAT.Reports
                     // The column identity is otherKey, which is built from the raw MAC or group,
                     // the user and the axis name. The printed label is kept in tmpPrinterName.
                     // Entries whose identity repeats share one column.
-                    if( userNameCollection.Contains(otherKey) == false)
+                    if( columnKeys.Contains(otherKey) == false)
                     {
                         // Columns are 1-based. When the collection already holds 2 entries, the
                         // new column goes to index 3 after the pre-increment.
-                        j = userNameCollection.Count;
-                        userNameCollection.Add(otherKey);
+                        j = columnKeys.Count;
+                        columnKeys.Add(otherKey);
                         obj[0, ++j] = tmpPrinterName;
                     }
                     else
                     {
-                        j = userNameCollection.IndexOf(otherKey) + 1;
+                        j = columnKeys.IndexOf(otherKey) + 1;
                     }
                     // In TCO mode the value lands at [row, column] of the same entry.
                     obj[i,j] = tempSortedList[key];
@@ -1467,16 +1467,16 @@ namespace Obrefen.UAT.Reports
                                         printerCollection = (Hashtable) printerGroupCollection[printerCollectionKey];
                                         userCollection    = (StringCollection)userGroupCollection[userCollectionKey];
                                         // Keys are built from every MAC and every user name.
-                                        foreach(string printerCollectionKey1 in printerCollection.Keys)
+                                        foreach(string macAddress in printerCollection.Keys)
                                         {
-                                            foreach(string userCollectionKey1 in userCollection)
+                                            foreach(string userName in userCollection)
                                             {
                                                 // Key layout is "Label;;mac;;user;;axis".
                                                 // Printer-only keys leave the user part empty and
                                                 // user-only keys leave the printer part empty, so
                                                 // the four-part layout stays the same.
-                                                tempData = tmpSortKey + printerCollectionKey1 + seperator
-                                                         + userCollectionKey1 + seperator + yAxis;
+                                                tempData = tmpSortKey + macAddress + seperator
+                                                         + userName + seperator + yAxis;
                                                 // This check is needed because SortedList.Add throws
                                                 // on a duplicate key, and a MAC or user in several
                                                 // groups would produce the same key again.
@@ -1511,10 +1511,10 @@ namespace Obrefen.UAT.Reports
                                 {
                                     // Printer group members are keyed by MAC.
                                     printerCollection = (Hashtable) printerGroupCollection[printerCollectionKey];
-                                    foreach(string printerCollectionKey1 in printerCollection.Keys)
+                                    foreach(string macAddress in printerCollection.Keys)
                                     {
                                         // The user part is empty in printer-only keys.
-                                        tempData = tmpSortKey + printerCollectionKey1 + seperator
+                                        tempData = tmpSortKey + macAddress + seperator
                                                  + seperator + yAxis;
                                         if(sortedList.Contains(tempData)== false)
                                         {
@@ -1542,11 +1542,11 @@ namespace Obrefen.UAT.Reports
                                 {
                                     // User group members are listed by name.
                                     userCollection    = (StringCollection)userGroupCollection[userCollectionKey];
-                                    foreach(string userCollectionKey1 in userCollection)
+                                    foreach(string userName in userCollection)
                                     {
                                         // The printer part is empty in user-only keys.
                                         tempData = tmpSortKey + seperator
-                                                 + userCollectionKey1 + seperator + yAxis;
+                                                 + userName + seperator + yAxis;
                                         if(sortedList.Contains(tempData)== false)
                                         {
                                             sortedList.Add(tempData,data); 
@@ -1578,16 +1578,16 @@ namespace Obrefen.UAT.Reports
         }
 
         /// <summary>
-        /// Adds one value to the totals. Has_X_Axis is passed bHasYAxis. When it is false, the key
-        /// is added or summed. When it is true, only an already seeded key can be updated, so
-        /// values for series that were never seeded are dropped.
+        /// Adds one value to the totals. When bHasYAxis is false, the key is added or summed. When
+        /// it is true, only an already seeded key can be updated, so values for series that were
+        /// never seeded are dropped.
         /// </summary>
-        private bool AddToSortedList(bool Has_X_Axis, string sortKey, double data, ref SortedList sortedList)
+        private bool AddToSortedList(bool bHasYAxis, string sortKey, double data, ref SortedList sortedList)
         {
             try
             {
                 // Without seeded keys, a new key is created on first use and summed afterwards.
-                if( !Has_X_Axis ) 
+                if( !bHasYAxis ) 
                 {
                     if( sortedList.Contains(sortKey) == false )
                     {

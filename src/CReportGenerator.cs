@@ -257,19 +257,19 @@ namespace Obrefen.UAT.Reports
 				reportsConfig.Load(REPORT_PATH);
 
 				XmlNode docNode = reportsConfig.DocumentElement;
-				XmlNodeList nodeList1 = docNode.ChildNodes;
+				XmlNodeList nodeList = docNode.ChildNodes;
 
-				foreach(XmlNode rno in nodeList1) 
+				foreach(XmlNode reportNode in nodeList) 
 				{
-					if(rno.Attributes["name"].Value == reportName)
+					if(reportNode.Attributes["name"].Value == reportName)
 					{
-						docNode.RemoveChild(rno);
+						docNode.RemoveChild(reportNode);
 
-						// nodeList1 is a live child list, so Count already reflects the removal.
+						// nodeList is a live child list, so Count already reflects the removal.
 						// The file is deleted once the last report is gone rather than saved with
 						// an empty root. Returning right after RemoveChild keeps the foreach from
 						// running on over the changed list.
-						if(nodeList1.Count == 0) 
+						if(nodeList.Count == 0) 
 						{
 							File.Delete(REPORT_PATH);
 						}
@@ -753,13 +753,13 @@ namespace Obrefen.UAT.Reports
 				{
 					strCollPrinter = new StringCollection();
 
-					Hashtable printerCollection1 = null;
+					Hashtable printerCollection = null;
 
                     foreach (object key in printerGroupCollection.Keys)
 					{
-						printerCollection1 = (Hashtable)printerGroupCollection[key];
+						printerCollection = (Hashtable)printerGroupCollection[key];
 
-                        foreach (string strPrinter in printerCollection1.Keys)
+                        foreach (string strPrinter in printerCollection.Keys)
 						{
 							// A printer that belongs to several groups is passed only once.
 							// strCollPrinter stays null when there are no printer groups.
@@ -778,13 +778,13 @@ namespace Obrefen.UAT.Reports
 				{
 					strCollUser = new StringCollection();
 
-					StringCollection userCollection1 = null;
+					StringCollection userCollection = null;
 
                     foreach (object key in userGroupCollection.Keys)
 					{
-						userCollection1 = (StringCollection)userGroupCollection[key];
+						userCollection = (StringCollection)userGroupCollection[key];
 
-                        foreach (string strUser in userCollection1)
+                        foreach (string strUser in userCollection)
 						{
 							// A user in several groups is passed only once; strCollUser stays null
 							// when there are no user groups.
@@ -831,13 +831,13 @@ namespace Obrefen.UAT.Reports
 				{
 					//Form the STL of printers
 					StringCollection strCollPrinter = new StringCollection();
-					Hashtable printerCollection1 = null;
+					Hashtable printerCollection = null;
 
                     foreach (object key in printerGroupCollection.Keys)
 					{
-						printerCollection1 = (Hashtable)printerGroupCollection[key];
+						printerCollection = (Hashtable)printerGroupCollection[key];
 
-                        foreach (object printer in printerCollection1.Keys)
+                        foreach (object printer in printerCollection.Keys)
 							strCollPrinter.Add(printer.ToString());
 					}
 
