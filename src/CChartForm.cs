@@ -332,11 +332,9 @@ namespace Obrefen.UAT.Reports
                     return uat3ErrorCode;
                 }
 
-                Array anArray = obj;
-            
                 // You have to load the data to the axMSChart1 from 1,1 cell
                 // for 2D because 0,0 & 0,1 & 1,0 were used for other details
-                axMSChart1.ChartData = anArray;
+                axMSChart1.ChartData = obj;
 
                 // Set the Location of the Legend to bottom left
                 axMSChart1.Legend.Location.LocationType = VtChLocationType.VtChLocationTypeBottomLeft;
@@ -1259,7 +1257,7 @@ namespace Obrefen.UAT.Reports
                                     {
                                         // Uses the printer's display name from its group, followed
                                         // by a comma, e.g. "P1,".
-                                        tmpPrinterName = printerCollectionHashtable[tempPrinterCollectionName] + COMMA + ""; 
+                                        tmpPrinterName = printerCollectionHashtable[tempPrinterCollectionName] + COMMA;
                                         otherKey   = tempPrinterCollectionName;
                                         break;
                                     }

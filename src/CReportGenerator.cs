@@ -801,7 +801,7 @@ namespace Obrefen.UAT.Reports
 
 				// Printer and user lists are null when no groups were built, and the sort list is
 				// null when no shown column has a priority.
-				if((errorCode = (enErrorCodes)usageDataMgr.GetReportUsageRecords(reportData.m_media, reportData.m_printType, reportData.m_protocol, strCollPrinter, strCollUser, strCollCol, (startDate), (endDate), out usageRecordCollection)) != enErrorCodes.ERROR_SUCCESS)
+				if((errorCode = (enErrorCodes)usageDataMgr.GetReportUsageRecords(reportData.m_media, reportData.m_printType, reportData.m_protocol, strCollPrinter, strCollUser, strCollCol, startDate, endDate, out usageRecordCollection)) != enErrorCodes.ERROR_SUCCESS)
 					return errorCode;
 
 				if(usageRecordCollection == null)
@@ -1364,9 +1364,8 @@ namespace Obrefen.UAT.Reports
 						// The whole chart is read into memory for base64, so its length must fit
 						// in an int.
 						BinaryReader brChartFile = new BinaryReader(File.Open(chartFileName, FileMode.Open));
-						byte[]	ChartFileBytes = new Byte[brChartFile.BaseStream.Length];
-						ChartFileBytes = brChartFile.ReadBytes((int)brChartFile.BaseStream.Length);
-						string strChartFile = Convert.ToBase64String(ChartFileBytes);
+						byte[]	chartFileBytes = brChartFile.ReadBytes((int)brChartFile.BaseStream.Length);
+						string strChartFile = Convert.ToBase64String(chartFileBytes);
 						brChartFile.Close();
 
 						callContextName = reportName;

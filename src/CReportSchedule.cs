@@ -503,7 +503,7 @@ namespace Obrefen.UAT.Reports
 				// The true argument marks it as a scheduled report.
 				if ((nRetCode = reportGenerator.GetGeneratedReport(
 																	// Get current culture name
-																	System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName.ToString(), 
+																	System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName, 
 																	true, 
 																	reportName,
 																	startDate,

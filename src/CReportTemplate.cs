@@ -291,7 +291,6 @@ namespace Obrefen.UAT.Reports
 				return null;
 
 			XmlSerializer ser		= new XmlSerializer(typeof(string[]));
-			StringBuilder sb		= new StringBuilder();
 
 			StringReader sr			= new StringReader(str);
 
